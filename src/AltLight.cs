@@ -60,9 +60,9 @@ namespace BudsBondingViewer
                 {
                     Thread.Sleep(100 - diff.Milliseconds);
                 }
-                // Stores the time from before the sleep, so the next gap is measured from when
-                // this call arrived.
-                prevCallTime = curTime;
+                // Stores the time after any wait, when this frame goes out, so the next gap is
+                // measured from the send.
+                prevCallTime = DateTime.Now;
 
                 // The frame format is chosen only by the channel count. Any count other than 1, 4,
                 // 8 or 16 sends nothing.

@@ -2,6 +2,7 @@ using BudsBondingViewer;
 using BudsBondingViewer.Data;
 using System;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.IO.Ports;
 using Xunit;
 
@@ -84,6 +85,21 @@ namespace AltLightTests
         {
             var frame = AltLight.BuildFrame(0x20, new ObservableCollection<int> { 0x10, 0x1FF, 0x33 });
             Assert.Equal("4C-20-10-FF-33-FC-0D-0A", BitConverter.ToString(frame));
+        }
+
+        [Fact]
+        public void TurnOnKeepsFramesAtLeast100MsApart()
+        {
+            Assert.True(_light.Connect());
+            _light.SetChannelType(LightChannelTypes.Ch1);
+            _light.TurnOn();
+            var watch = Stopwatch.StartNew();
+            for (int i = 0; i < 4; i++)
+            {
+                _light.TurnOn();
+            }
+            Assert.True(watch.ElapsedMilliseconds >= 380, $"{watch.ElapsedMilliseconds} ms");
+            Receive(35);
         }
     }
 }
