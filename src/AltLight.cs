@@ -174,8 +174,8 @@ namespace BudsBondingViewer
             sendBytes[8] = (byte)values[5]; // DATA AREA2-2
             sendBytes[9] = (byte)values[6]; // DATA AREA2-3
             sendBytes[10] = (byte)values[7]; // DATA AREA2-4
-            sendBytes[11] = (byte)(sendBytes[2] ^ sendBytes[3] ^ sendBytes[4] ^ sendBytes[5] ^ sendBytes[6] ^ sendBytes[7]
-                ^ sendBytes[8] ^ sendBytes[9] ^ sendBytes[10] + 1); // BBC
+            sendBytes[11] = (byte)((sendBytes[2] ^ sendBytes[3] ^ sendBytes[4] ^ sendBytes[5] ^ sendBytes[6] ^ sendBytes[7]
+                ^ sendBytes[8] ^ sendBytes[9] ^ sendBytes[10]) + 1); // BBC
             sendBytes[12] = 0xEE; // END(Fixed values)
             sendBytes[13] = 0xEE; // END(Fixed values)
 
@@ -207,9 +207,9 @@ namespace BudsBondingViewer
             sendBytes[18] = (byte)values[13]; // DATA AREA7-3
             sendBytes[19] = (byte)values[14]; // DATA AREA8-1
             sendBytes[20] = (byte)values[15]; // DATA AREA8-1
-            sendBytes[21] = (byte)(sendBytes[2] ^ sendBytes[3] ^ sendBytes[4] ^ sendBytes[5] ^ sendBytes[6] ^ sendBytes[7]
+            sendBytes[21] = (byte)((sendBytes[2] ^ sendBytes[3] ^ sendBytes[4] ^ sendBytes[5] ^ sendBytes[6] ^ sendBytes[7]
                 ^ sendBytes[8] ^ sendBytes[9] ^ sendBytes[10] ^ sendBytes[11] ^ sendBytes[12] ^ sendBytes[13] 
-                ^ sendBytes[14] ^ sendBytes[15] ^ sendBytes[16] + 1); // BBC
+                ^ sendBytes[14] ^ sendBytes[15] ^ sendBytes[16] ^ sendBytes[17] ^ sendBytes[18] ^ sendBytes[19] ^ sendBytes[20]) + 1); // BBC
             sendBytes[22] = 0xEE; // END(Fixed values)
             sendBytes[23] = 0xEE; // END(Fixed values)
 

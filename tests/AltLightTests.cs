@@ -67,7 +67,9 @@ namespace AltLightTests
         [InlineData(LightChannelTypes.Ch1, 105, "4C 30 31 30 35 0D 0A")]
         [InlineData(LightChannelTypes.Ch4, 1, "4C 15 01 02 03 04 11 0D 0A")]
         [InlineData(LightChannelTypes.Ch8, 1, "EF EF 00 01 02 03 04 05 06 07 08 09 EE EE")]
-        [InlineData(LightChannelTypes.Ch16, 1, "EF EF 00 00 00 01 02 03 04 05 06 07 08 09 0A 0B 0C 0D 0E 0F 10 0D EE EE")]
+        [InlineData(LightChannelTypes.Ch8, 2, "EF EF 00 02 03 04 05 06 07 08 09 01 EE EE")]
+        [InlineData(LightChannelTypes.Ch16, 1, "EF EF 00 00 00 01 02 03 04 05 06 07 08 09 0A 0B 0C 0D 0E 0F 10 11 EE EE")]
+        [InlineData(LightChannelTypes.Ch16, 2, "EF EF 00 00 00 02 03 04 05 06 07 08 09 0A 0B 0C 0D 0E 0F 10 11 01 EE EE")]
         public void TurnOnSendsTheFrameOfTheChannelCount(LightChannelTypes channelType, int firstValue, string frame)
         {
             Assert.True(_light.Connect());
