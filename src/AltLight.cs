@@ -22,6 +22,7 @@ namespace BudsBondingViewer
 
         public void Dispose()
         {
+            Disconnect();
         }
 
         public void SetChannelType(LightChannelTypes channelType)
