@@ -92,18 +92,15 @@ namespace BudsBondingViewer
 
             //  LXXX: L005, L025, L055, L105
             //  200ms
-            sendBytes[0] = (byte)0x4C; // L
-            sendBytes[1] = (byte)0x30; // 0
+            sendBytes[0] = 0x4C; // L
+            sendBytes[1] = 0x30; // 0
             // Each byte is one decimal digit plus 48 ('0'), so 105 becomes '1','0','5'. Three
             // digits fit only values 0 to 999.
-            int splitChar = (values[0] / 100) + 48;
-            sendBytes[2] = (byte)splitChar; // 5
-            splitChar = ((values[0] / 10) % 10) + 48;
-            sendBytes[3] = (byte)splitChar; // 2
-            splitChar = (values[0] % 10) + 48;
-            sendBytes[4] = (byte)splitChar; // 5
-            sendBytes[5] = (byte)0xD; // \r
-            sendBytes[6] = (byte)0xA; // \n
+            sendBytes[2] = (byte)((values[0] / 100) + 48); // 5
+            sendBytes[3] = (byte)(((values[0] / 10) % 10) + 48); // 2
+            sendBytes[4] = (byte)((values[0] % 10) + 48); // 5
+            sendBytes[5] = 0xD; // \r
+            sendBytes[6] = 0xA; // \n
 
             _adaptor.SendMessage(sendBytes);
         }
