@@ -53,8 +53,7 @@ namespace BudsBondingViewer
             // port and prevCallTime stays consistent.
             lock (locker)
             {
-                var curTime = DateTime.Now;
-                var diff = curTime - prevCallTime;
+                var diff = DateTime.Now - prevCallTime;
                 // Calls within 100 ms of the previous one wait out the rest of the gap so the
                 // controller is not flooded.
                 if (diff.TotalMilliseconds <= 100)
