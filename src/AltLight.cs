@@ -108,7 +108,7 @@ namespace BudsBondingViewer
         {
             try
             {
-                var sendBytes = BuildFrame(0x15, this.Values);
+                var sendBytes = BuildFrame(0x15, values);
                 _adaptor.SendMessage(sendBytes);
             }
             catch (Exception ex)
